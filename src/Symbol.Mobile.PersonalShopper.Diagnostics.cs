@@ -624,6 +624,38 @@ namespace Symbol.Diagnostics.PersonalShopper
 				GEN_TIME_SINCE_LAST_REBOOT_MINS			= 128
 			}
 
+			/// <summary>
+			/// Bits of DiagnosticsStatus, one per value, in the same positions as ParamIDs. A set
+			/// bit means that value is not valid.
+			/// </summary>
+			public enum ParamStatus
+			{
+				BATTERY_HLTH_PERCENT_ERR				= 1,
+				BATTERY_CAP_IN_MINS_ERR					= 2,
+				BATTERY_CAP_PERCENT_ERR					= 4,
+				BATTERY_REMAINING_LIFE_MONTH_ERR		= 8,
+				BATTERY_REQ_TIME_IN_CRADLE_MINS_ERR		= 16,
+				BATTERY_TIM_SINC_LAST_BATT_REPL_DAYS	= 32,
+				BATTERY_TIME_ELAPSED_CHARGING_MINS_ERR	= 64,
+				GEN_TIME_SINCE_LAST_REBOOT_MINS_ERR		= 128
+			}
+
+			/// <summary>
+			/// Bits of the mask that Get() returns, in the same positions as ParamIDs: a requested
+			/// value that the device reported as failed.
+			/// </summary>
+			public enum GetParamStatus
+			{
+				BATTERY_HLTH_PERCENT_ERR				= 1,
+				BATTERY_CAP_IN_MINS_ERR					= 2,
+				BATTERY_CAP_PERCENT_ERR					= 4,
+				BATTERY_REMAINING_LIFE_MONTH_ERR		= 8,
+				BATTERY_REQ_TIME_IN_CRADLE_MINS_ERR		= 16,
+				BATTERY_TIM_SINC_LAST_BATT_REPL_DAYS	= 32,
+				BATTERY_TIME_ELAPSED_CHARGING_MINS_ERR	= 64,
+				GEN_TIME_SINCE_LAST_REBOOT_MINS_ERR		= 128
+			}
+
 		} //class Data
 
 		public class Info
