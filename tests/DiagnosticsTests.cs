@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Symbol.Diagnostics.PersonalShopper;
 using Xunit;
 
 namespace Symbol.Diagnostics.PersonalShopper.Tests
