@@ -370,8 +370,8 @@ namespace Symbol.Diagnostics.PersonalShopper
 				{
 					if ( fBATTERY_REQ_TIME_IN_CRADLE_MINS )
 					{
-						if ( (diagnosticsParams & (int)CAPIAccess.GetDiagnosticDataParamStatus.BATTERY_REQ_TIME_IN_CRADLE_ERR) ==
-							 (int)CAPIAccess.GetDiagnosticDataParamStatus.BATTERY_REQ_TIME_IN_CRADLE_ERR )
+						if ( (diagnosticsParams & (uint)CAPIAccess.GetDiagnosticDataParamStatus.BATTERY_REQ_TIME_IN_CRADLE_ERR) ==
+							 (uint)CAPIAccess.GetDiagnosticDataParamStatus.BATTERY_REQ_TIME_IN_CRADLE_ERR )
 						{
 							actualDiagnosticsParams |= (uint)GetParamStatus.BATTERY_REQ_TIME_IN_CRADLE_MINS_ERR;
 							nDiagnosticsStatus |= (uint)ParamStatus.BATTERY_REQ_TIME_IN_CRADLE_MINS_ERR;
