@@ -458,7 +458,7 @@ namespace Symbol.Diagnostics.PersonalShopper
 					throw new InvalidUsageException(Resources.DISPOSED_OBJECT_ACCESS);
 				}
 				Reset();
-				uint ParamIDs = (uint)Diagnostics.Data.ParamIDs.BATTERY_HEALTH_PERCENT |
+				uint paramIDs = (uint)Diagnostics.Data.ParamIDs.BATTERY_HEALTH_PERCENT |
 								(uint)Diagnostics.Data.ParamIDs.BATTERY_CAPACITY_MINS |
 								(uint)Diagnostics.Data.ParamIDs.BATTERY_CAPACITY_PERCENT |
 								(uint)Diagnostics.Data.ParamIDs.BATTERY_APPROX_REMAINING_LIFE_MONTHS |
@@ -466,7 +466,7 @@ namespace Symbol.Diagnostics.PersonalShopper
 								(uint)Diagnostics.Data.ParamIDs.BATTERY_TIME_SINCE_LAST_BATTERY_REPLACEMENT_DAYS |
 								(uint)Diagnostics.Data.ParamIDs.BATTERY_TIME_ELAPSED_CHARGING_MINS |
 								(uint)Diagnostics.Data.ParamIDs.GEN_TIME_SINCE_LAST_REBOOT_MINS; 
-				return Get(ParamIDs);
+				return Get(paramIDs);
 			}
 
 			public int BatteryHealthPercentage
